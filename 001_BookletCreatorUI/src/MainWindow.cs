@@ -19,7 +19,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using BookletCreator.BookletLib;
 using BookletCreator.LicenseLib;
-using BookletCreator.LoggerLib;
+using Lornetra.LoggerLib;
 using BookletCreator.Properties;
 using OpenFileDialog = Microsoft.Win32.OpenFileDialog;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
