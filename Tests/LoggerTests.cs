@@ -22,14 +22,16 @@ namespace BookletCreator.Tests
         [Fact]
         public void DesktopLogWritesErrorsBesideTheEntryAssembly()
         {
+            string error   = "desktop error " + Guid.NewGuid();
+            string message = "desktop message " + Guid.NewGuid();
             Logger.ConfigureForDesktop();
-            Logger.LogError("desktop error " + Guid.NewGuid());
-            string text = "desktop message " + Guid.NewGuid();
-            Logger.LogMessage(text);
+            Logger.LogError(error);
+            Logger.LogMessage(message);
             Logger.ShutDown();
 
-            string log = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!, @"Logs\Application.log");
-            Assert.Contains(text, File.ReadAllText(log));
+            string log = File.ReadAllText(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!, @"Logs\Application.log"));
+            Assert.Contains("ERROR - " + error, log);
+            Assert.Contains("INFO  - " + message, log);
         }
 
         [Fact]
