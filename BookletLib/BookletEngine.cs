@@ -14,11 +14,6 @@ namespace BookletCreator.BookletLib
     /// </summary>
     public class BookletEngine
     {
-        /// <summary>
-        /// A chosen page: the input's form and the page number to draw from it.
-        /// </summary>
-        readonly List<(XPdfForm Form, int Number)> pages = new List<(XPdfForm Form, int Number)>();
-
         public BookletParameters Parameters { get; set; } = new BookletParameters();
 
         /// <summary>
@@ -53,7 +48,8 @@ namespace BookletCreator.BookletLib
         /// </summary>
         public List<string> CreateBooklet(List<PDFParams> inputs, string outputFile)
         {
-            pages.Clear();
+            // Each chosen page: the input's form and the page number to draw from it.
+            var pages = new List<(XPdfForm Form, int Number)>();
             foreach (PDFParams input in inputs)
             {
                 XPdfForm form = XPdfForm.FromStream(new MemoryStream(File.ReadAllBytes(input.Path)), input.Password);
@@ -96,8 +92,8 @@ namespace BookletCreator.BookletLib
                 {
                     // Sheet s/2 holds the last and first pages not yet placed: on its front the
                     // later one on the left, on its back the next two the other way round.
-                    AddSide(document, sheet, booklet[n - 1 - s], booklet[s], false);
-                    AddSide(document, sheet, booklet[s + 1], booklet[n - 2 - s], true);
+                    AddSide(document, sheet, pages, booklet[n - 1 - s], booklet[s], false);
+                    AddSide(document, sheet, pages, booklet[s + 1], booklet[n - 2 - s], true);
                     Progress?.Invoke(++sheetsDone * 100 / sheetsTotal);
                 }
 
@@ -114,7 +110,7 @@ namespace BookletCreator.BookletLib
             return files;
         }
 
-        void AddSide(PdfDocument document, XSize sheet, int left, int right, bool back)
+        void AddSide(PdfDocument document, XSize sheet, List<(XPdfForm Form, int Number)> pages, int left, int right, bool back)
         {
             PdfPage page = document.AddPage();
             page.Width  = sheet.Width;
@@ -130,15 +126,15 @@ namespace BookletCreator.BookletLib
                 (left, right) = (right, left);
             }
 
-            DrawPage(gfx, left, new XRect(0, 0, sheet.Width / 2, sheet.Height));
-            DrawPage(gfx, right, new XRect(sheet.Width / 2, 0, sheet.Width / 2, sheet.Height));
+            DrawPage(gfx, pages, left, new XRect(0, 0, sheet.Width / 2, sheet.Height));
+            DrawPage(gfx, pages, right, new XRect(sheet.Width / 2, 0, sheet.Width / 2, sheet.Height));
         }
 
         /// <summary>
         /// Draws pages[index] centred in place, scaled to fit with its aspect kept; a blank (-1)
         /// draws nothing.
         /// </summary>
-        void DrawPage(XGraphics gfx, int index, XRect place)
+        void DrawPage(XGraphics gfx, List<(XPdfForm Form, int Number)> pages, int index, XRect place)
         {
             if (index < 0)
             {
