@@ -54,7 +54,10 @@ namespace BookletCreator.Tests
                 .Endpoint(builder => builder.Endpoint(new IPEndPoint(IPAddress.Loopback, port)).Certificate(certificate))
                 .Build();
             using var stop   = new CancellationTokenSource();
-            _ = new SmtpServer.SmtpServer(options, services).StartAsync(stop.Token);
+            using var closed = new ManualResetEventSlim();
+            var server       = new SmtpServer.SmtpServer(options, services);
+            server.SessionCompleted += (sender, e) => closed.Set();
+            _ = server.StartAsync(stop.Token);
 
             string root = Directory.CreateTempSubdirectory().FullName;
             Logger.ConfigureForWeb(root, "site@example.com", "admin@example.com", "mailer", "secret");
@@ -77,6 +80,8 @@ namespace BookletCreator.Tests
             Assert.Empty(store.Messages);
             Logger.LogError("web error 11");
             Assert.Single(store.Messages);
+            // The client closes its connection once the batch is sent.
+            Assert.True(closed.Wait(TimeSpan.FromSeconds(10)));
             Logger.ShutDown();
             stop.Cancel();
 

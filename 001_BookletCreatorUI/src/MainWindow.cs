@@ -544,17 +544,18 @@ namespace BookletCreator.UI
 
         /// <summary>
         /// Parameters are read from the controls on the UI thread before queuing. The worker gets a
-        /// new list copy of inputFiles instead of enumerating the bound collection.
+        /// list copy of inputFiles, also taken before queuing, instead of enumerating the bound collection.
         /// </summary>
         void CreateBooklet(string outputFile)
         {
             bookletEngine.Parameters = GetBookletParameters();
+            var files = new List<PDFParams>(inputFiles);
             ThreadPool.QueueUserWorkItem(state =>
             {
                 try
                 {
                     SetCreateButtonEnabled(false);
-                    var res = bookletEngine.CreateBooklet(new List<PDFParams>(inputFiles), outputFile);
+                    var res = bookletEngine.CreateBooklet(files, outputFile);
                     // When the engine returns several outputs, the folder of the first is opened;
                     // otherwise the single file itself is opened.
                     if (res.Count > 1)

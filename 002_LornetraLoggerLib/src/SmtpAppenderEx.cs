@@ -33,14 +33,13 @@ namespace Lornetra.LoggerLib
                 t = Layout.Footer;
                 if (t != null) strWriter.Write(t);
 
-                // SmtpClient and MailMessage are never disposed here.
-                var smtpClient = new SmtpClient(this.SmtpHost, this.Port);
+                using var smtpClient = new SmtpClient(this.SmtpHost, this.Port);
                 smtpClient.EnableSsl = true;
                 smtpClient.Credentials = new NetworkCredential(this.Username, this.Password);
 
                 string messageBody = strWriter.ToString();
 
-                MailMessage mailMessage = new MailMessage(this.From, this.To, this.Subject, messageBody);
+                using MailMessage mailMessage = new MailMessage(this.From, this.To, this.Subject, messageBody);
 
                 smtpClient.Send(mailMessage);
 
