@@ -7,7 +7,7 @@ namespace BookletCreator.UI
         public AskPasswordWindow()
         {
             InitializeComponent();
-            OkButton.Click += (e, x) => { DialogResult = true; };
+            OkButton.Click += (sender, args) => { DialogResult = true; };
         }
 
         public string Password => PasswordBox.Password;

@@ -60,11 +60,11 @@ namespace BookletCreator.UI
 
             OpenPdfButton.Click += OnChooseFileButtonClick;
 
-            AboutLink.Click += (e, x) => { ShowAbout(); };
+            AboutLink.Click += (sender, args) => { ShowAbout(); };
 
-            HelpLink.Click += (e, x) => { ViewHelper.ShowHelp(); };
+            HelpLink.Click += (sender, args) => { ViewHelper.ShowHelp(); };
 
-            GetFullVersionLink.Click += (e, x) =>
+            GetFullVersionLink.Click += (sender, args) =>
             {
                 if (ViewHelper.ShowRegisterForm())
                 {
@@ -72,7 +72,7 @@ namespace BookletCreator.UI
                 }
             };
 
-            PageSetupButton.Click += (e, x) =>
+            PageSetupButton.Click += (sender, args) =>
             {
                 PageSetupWindow pageSetupWindow = new PageSetupWindow(paperInfo);
                 if (pageSetupWindow.ShowDialog() == true)
@@ -82,7 +82,7 @@ namespace BookletCreator.UI
                 }
             };
 
-            RotateLandscapeCheckbox.Click += (e, x) =>
+            RotateLandscapeCheckbox.Click += (sender, args) =>
             {
                 RotateClockwiseCheckbox.IsEnabled = RotateLandscapeCheckbox.IsChecked == true;
                 if (RotateLandscapeCheckbox.IsChecked == false)
@@ -95,7 +95,7 @@ namespace BookletCreator.UI
             // it runs only on later changes, including the one made by ApplySettings. Separate
             // files makes sense only for a numeric size: "All" gives -1 and disables and clears
             // the checkbox.
-            PagesPerBookletCombo.SelectionChanged += (e, x) =>
+            PagesPerBookletCombo.SelectionChanged += (sender, args) =>
             {
                 SeparateFilesCheckbox.IsEnabled = ParsePagesPerBooklet() != -1;
                 if (!SeparateFilesCheckbox.IsEnabled)
@@ -104,10 +104,10 @@ namespace BookletCreator.UI
                 }
             };
 
-            AddPageNumbersCheckbox.Click += (e, x) => { UpdateNumberingControls(); };
+            AddPageNumbersCheckbox.Click += (sender, args) => { UpdateNumberingControls(); };
             // Either way the click resets paperInfo to a new default, so a size chosen earlier in
             // Page Setup is dropped when automatic sizing is switched on or off.
-            AutoPaperSizeCheckbox.Click += (e, x) =>
+            AutoPaperSizeCheckbox.Click += (sender, args) =>
             {
                 PageSetupButton.IsEnabled = AutoPaperSizeCheckbox.IsChecked == false;
                 paperInfo                 = new PaperInfo();
@@ -144,7 +144,7 @@ namespace BookletCreator.UI
                 AddInputFile(App.Args[0]);
             }
 
-            UpdateAvailableLink.Click += (e, x) => { ViewHelper.OpenFileOrUrl("https://www.product-site.example/download/win"); };
+            UpdateAvailableLink.Click += (sender, args) => { ViewHelper.OpenFileOrUrl("https://www.product-site.example/download/win"); };
 
             UpdateAvailableBlock.Visibility = Visibility.Collapsed;
             GetFullVersionBlock.Visibility  = Visibility.Collapsed;

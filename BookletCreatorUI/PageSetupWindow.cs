@@ -27,7 +27,7 @@ namespace BookletCreator.UI
             SelectedPaperInfo      = current;
             PaperList.ItemsSource  = Papers;
             PaperList.SelectedItem = Papers.FirstOrDefault(paper => paper.SizeName == current.SizeName);
-            OkButton.Click += (e, x) =>
+            OkButton.Click += (sender, args) =>
             {
                 if (PaperList.SelectedItem is PaperInfo paper)
                 {

@@ -11,7 +11,7 @@ namespace BookletCreator.UI
         public RegisterWindow()
         {
             InitializeComponent();
-            OkButton.Click += (e, x) =>
+            OkButton.Click += (sender, args) =>
             {
                 if (LicenseUtil.RegisterKey(KeyTextBox.Text.Trim()))
                 {
