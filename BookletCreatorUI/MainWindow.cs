@@ -175,7 +175,7 @@ namespace BookletCreator.UI
                 var   url      = "https://www.product-site.example/update/update-win.json";
                 // Example query: o is the OS version, v is 201, and p is 0 for a trial licence or
                 // 1 for a full one.
-                var   queryUrl = url + $"?o={version}&v={201}&p={(license.IsTrial ? 0 : 1)}";
+                var   queryUrl = url + $"?o={version}&v=201&p={(license.IsTrial ? 0 : 1)}";
                 var   data     = await client.GetStringAsync(queryUrl);
                 var   root     = JsonSerializer.Deserialize<JsonElement>(data);
                 Int32 code     = root.GetProperty("version_code").GetInt32();

@@ -28,7 +28,7 @@ namespace Lornetra.LoggerLib
                 roller.Name = "RollingAppender";
                 // The log sits in a Logs folder beside the entry executable; GetEntryAssembly is
                 // null when no managed entry assembly exists.
-                roller.File = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), @"Logs\" + "Application.log");
+                roller.File = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), @"Logs\Application.log");
                 roller.AppendToFile = true;
                 roller.MaximumFileSize = "10MB";
                 // With size rolling, DatePattern has no effect; a file rolls after reaching 10MB.

@@ -21,8 +21,8 @@ namespace Lornetra.LoggerLib
             {
                 var strWriter = new StringWriter(CultureInfo.InvariantCulture);
 
-                string t = Layout.Header;
-                if (t != null) strWriter.Write(t);
+                string layoutText = Layout.Header;
+                if (layoutText != null) strWriter.Write(layoutText);
 
                 for (int i = 0; i < events.Length; i++)
                 {
@@ -30,8 +30,8 @@ namespace Lornetra.LoggerLib
                     RenderLoggingEvent(strWriter, events[i]);
                 }
 
-                t = Layout.Footer;
-                if (t != null) strWriter.Write(t);
+                layoutText = Layout.Footer;
+                if (layoutText != null) strWriter.Write(layoutText);
 
                 using var smtpClient = new SmtpClient(this.SmtpHost, this.Port);
                 smtpClient.EnableSsl = true;
