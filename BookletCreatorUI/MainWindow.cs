@@ -120,7 +120,7 @@ namespace BookletCreator.UI
             NumberingToTextBox.PreviewTextInput    += ValidateNumber;
             NumberingStartTextBox.PreviewTextInput += ValidateNumber;
 
-            // Progress is raised during CreateBookletOnWorker's thread-pool run, so the bar update
+            // Progress is raised during CreateBooklet's thread-pool run, so the bar update
             // is handed to ViewHelper.InvokeIfNecessary rather than set directly.
             bookletEngine.Progress += (progress) =>
             {
